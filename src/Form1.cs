@@ -1299,7 +1299,7 @@ namespace UpdateGM
                 {
                     if (ThSms == null)
                         break;
-                    if ((ThSms.ThreadState == ThreadState.Stopped) || ((nCounter > 10000000) && (ThDataTransmission.ThreadState == ThreadState.WaitSleepJoin)))
+                    if (((ThSms.ThreadState & ThreadState.Stopped) != 0) || ((nCounter > 10000000) && (ThDataTransmission.ThreadState == ThreadState.WaitSleepJoin)))
                         break;
                     nCounter++;
                 }
@@ -1309,7 +1309,7 @@ namespace UpdateGM
                 {
                     if (ThDataTransmission == null)
                         break;
-                    if ((ThDataTransmission.ThreadState == ThreadState.Stopped) || ((nCounter > 10000000) && (ThDataTransmission.ThreadState == ThreadState.WaitSleepJoin)))
+                    if (((ThDataTransmission.ThreadState & ThreadState.Stopped) != 0) || ((nCounter > 10000000) && (ThDataTransmission.ThreadState == ThreadState.WaitSleepJoin)))
                         break;
                     nCounter++;
                 }

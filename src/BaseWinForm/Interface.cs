@@ -99,7 +99,7 @@ namespace BaseWinForm
                         Button.Enabled = bState;
                     // флажок снимается: перед следующей прошивкой пользователь подтверждает снова
                     if (Window == TypWindows.Form1_CheckBox)
-                        Check.Checked = bState;
+                        Check.CheckState = bState ? CheckState.Checked : CheckState.Unchecked;
                     break;
             }
         }

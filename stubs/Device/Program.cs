@@ -96,9 +96,11 @@ namespace Device
                         m_Firmware = m_Image.ToArray();
                     m_Image.Clear();
                     m_bApplication = m_Firmware.Length >= 5;
-                    Console.WriteLine("Reset, " + (m_bApplication ? "application mode, firmware " + m_Firmware[1] + "." + m_Firmware[2].ToString("D2") : "loader mode"));
+                    Console.WriteLine("Reset, " + (m_bApplication ? "application mode, firmware " + m_Firmware[1] + "." +
+                        m_Firmware[2].ToString("D2") + " of " + m_Firmware.Length + " bytes" : "loader mode"));
                     return false;
                 case 251: // data
+                    Console.WriteLine("Data: " + (Frame.Length - 7) + " bytes");
                     for (int i = 6; i < Frame.Length - 1; i++)
                         m_Image.Add(Frame[i]);
                     Send(251, new byte[0]);
