@@ -49,6 +49,11 @@ namespace UpdateGM.Tests
         public R Read<R>(Func<R> Func) => (R)Form.Invoke(Func);
         public void Click(string strName) => Do(() => Get<Button>(strName).PerformClick());
         public void Connect() => Do(() => Get<ToolStripButton>("toolStripButton1").PerformClick());
+        public void ConnectToDevice()
+        {
+            Connect();
+            WaitLog("Информация прочитана");
+        }
         public string Log => Read(() => Get<RichTextBox>("TextBox").Text);
         public string Text(string strLabel) => Read(() => Get<Label>(strLabel).Text);
         public System.Drawing.Color Light => Read(() => Get<ToolStripComboBox>("toolStripComboBox1").BackColor);

@@ -135,8 +135,7 @@ namespace UpdateGM.Tests
             using (Link Link = new Link())
             using (App App = new App())
             {
-                App.Connect();
-                App.WaitLog("Информация прочитана");
+                App.ConnectToDevice();
                 Assert.Contains("Открытие порта для связи с устройством\r\nПоиск устройства.\r\nУстройство найдено\r\nЧтение информации из устройства\r\nИнформация прочитана", App.Log);
                 Assert.Equal("ГМ-1", App.Text("label2"));
                 Assert.Equal("1.05", App.Text("label4"));
@@ -155,8 +154,7 @@ namespace UpdateGM.Tests
             using (Link Link = new Link(true, strMode))
             using (App App = new App())
             {
-                App.Connect();
-                App.WaitLog("Информация прочитана");
+                App.ConnectToDevice();
                 App.ChooseFile(Sample);
                 App.Do(() => App.Get<CheckBox>("checkBox1").CheckState = CheckState.Checked);
                 App.Click("LoadData");
@@ -184,8 +182,7 @@ namespace UpdateGM.Tests
             using (Link Link = new Link())
             using (App App = new App())
             {
-                App.Connect();
-                App.WaitLog("Информация прочитана");
+                App.ConnectToDevice();
                 App.ChooseFile(UpdateFile(strFrom, strTo));
                 App.Do(() => App.Get<CheckBox>("checkBox1").CheckState = CheckState.Checked);
                 App.Form.BeginInvoke((Action)(() => App.Get<Button>("LoadData").PerformClick()));
@@ -202,8 +199,7 @@ namespace UpdateGM.Tests
             using (Link Link = new Link())
             using (App App = new App())
             {
-                App.Connect();
-                App.WaitLog("Информация прочитана");
+                App.ConnectToDevice();
                 App.WaitFor(() => App.Light == Color.LightGreen, "the green light");
                 Link.StopDevice();
                 App.WaitFor(() => App.Light == Color.Red, "the red light", 3);
@@ -218,8 +214,7 @@ namespace UpdateGM.Tests
             using (new Link())
             using (App = new App())
             {
-                App.Connect();
-                App.WaitLog("Информация прочитана");
+                App.ConnectToDevice();
             }
             Assert.False(App.Get<Thread>("ThDataTransmission").IsAlive);
             Assert.False(App.Get<Thread>("ThSms").IsAlive);
