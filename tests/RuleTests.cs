@@ -68,8 +68,16 @@ namespace UpdateGM.Tests
             Assert.False(State.bMaster); // mode 0: the loader
             Assert.True(State.bUpdateInfoOnForm);
             Assert.False(State.bGetInfoSystem);
+            State.bGetInfoSystem = true;
             Data.GetData(Frame(170, 50, 253, 3, 8, 1, 1, 2, 7, 3, 4, 0, 1), TypeDeviceGM.GM_Update);
             Assert.True(State.bMaster);
+
+            // an answer not asked for changes nothing
+            State.bUpdateInfoOnForm = false;
+            Assert.True(Data.GetData(Frame(170, 50, 253, 3, 8, 1, 9, 9, 9, 9, 9, 0, 0), TypeDeviceGM.GM_Update));
+            Assert.Equal(1, InfoAboutDevice.GetTypeDevice());
+            Assert.True(State.bMaster);
+            Assert.False(State.bUpdateInfoOnForm);
         }
 
         [Fact]

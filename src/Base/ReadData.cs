@@ -158,8 +158,9 @@ namespace Base
         {
             if (Frame[Frame.Length - 1] != GetCrc(Frame))
                 return false;
-            // ответ на запрос информации: тип, версия, ревизия, версия и ревизия платы, тип hex, режим
-            if (Frame[5] == (byte)TypeOperationGMUpdate.Get_Info && Frame[4] >= 8)
+            // ответ на запрос информации: тип, версия, ревизия, версия и ревизия платы, тип hex, режим;
+            // ответ, о котором не просили, ничего не меняет
+            if (Frame[5] == (byte)TypeOperationGMUpdate.Get_Info && Frame[4] >= 8 && State.bGetInfoSystem)
             {
                 InfoAboutDevice.nTypeDevice = Frame[6];
                 InfoAboutDevice.nVersionSoft = Frame[7];
