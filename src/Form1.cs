@@ -1292,14 +1292,14 @@ namespace UpdateGM
                 // Дождемся отработки окончания одного цикла
                 int nCounter = 0;
                 // Busy-wait with no sleep. It ends when the search thread has stopped, or after
-                // more than 10,000,000 spins once Transmission is sleeping. Interrogation has no
-                // stop check, so unless it was already aborted elsewhere, the counter path ends
-                // this wait and the thread is aborted below.
+                // more than 10,000,000 spins once Transmission is sleeping or has ended.
+                // Interrogation has no stop check, so unless it was already aborted elsewhere, the
+                // counter path ends this wait and the thread is aborted below.
                 while (true)
                 {
                     if (ThSms == null)
                         break;
-                    if (((ThSms.ThreadState & ThreadState.Stopped) != 0) || ((nCounter > 10000000) && (ThDataTransmission.ThreadState == ThreadState.WaitSleepJoin)))
+                    if (((ThSms.ThreadState & ThreadState.Stopped) != 0) || ((nCounter > 10000000) && ((ThDataTransmission.ThreadState & (ThreadState.WaitSleepJoin | ThreadState.Stopped)) != 0)))
                         break;
                     nCounter++;
                 }

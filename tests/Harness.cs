@@ -1,6 +1,6 @@
-// Test helpers: Form1 started as Program starts it, on its own UI thread, with DataReceived
-// raised the way the launcher raises it; the socat link and the device stand-in; dialogs answered
-// as a user answers them.
+// Test helpers: Form1 started as Program starts it, on its own UI thread, with DataReceived raised
+// and the serial ports and windows watched the way the launcher does it; the socat link and the
+// device stand-in; dialogs answered as a user answers them.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -25,9 +25,12 @@ namespace UpdateGM.Tests
 
         static App()
         {
-            Thread Pump = new Thread(Launcher.Program.RaiseDataReceived);
-            Pump.IsBackground = true;
-            Pump.Start();
+            foreach (ThreadStart Job in new ThreadStart[] { Launcher.Program.RaiseDataReceived, Launcher.Program.WatchPortsAndWindows })
+            {
+                Thread Worker = new Thread(Job);
+                Worker.IsBackground = true;
+                Worker.Start();
+            }
             // the folder the program is started from: no UpdateForm.exe there
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "UpdateGM.Tests")).FullName;
         }
@@ -35,11 +38,14 @@ namespace UpdateGM.Tests
         public App(string strMode = "User_Programm")
         {
             File.WriteAllText(Settings, "[Programm]\r\nMode=" + strMode + "\r\n");
+            // the watcher has taken in the ports that the test before or this one plugged or unplugged
+            Thread.Sleep(1000);
             // each test is a fresh start of the program, whose state the earlier tests left behind
             foreach (FieldInfo Field in typeof(State).GetFields())
                 Field.SetValue(null, Field.FieldType == typeof(int) ? (object)0 : false);
             Ui = new Thread(() => Application.Run(Form = new Form1()));
             Ui.SetApartmentState(ApartmentState.STA);
+            Ui.IsBackground = true; // a program that does not close fails its test and leaves the others running
             Ui.Start();
             WaitFor(() => Form != null && Form.IsHandleCreated, "the main window");
         }
@@ -67,15 +73,17 @@ namespace UpdateGM.Tests
                 Assert.True(DateTime.Now < End, "timed out waiting for " + strWhat);
         }
 
+        public static Form Visible(string strType)
+        {
+            while (true)
+                try { return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == strType && f.Visible); }
+                catch (InvalidOperationException) { } // the list changed while it was read: read it again
+        }
+
         static Form OpenForm(string strType)
         {
             Form Found = null;
-            WaitFor(() =>
-            {
-                try { Found = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == strType && f.Visible); }
-                catch (InvalidOperationException) { }
-                return Found != null;
-            }, strType);
+            WaitFor(() => (Found = Visible(strType)) != null, strType);
             return Found;
         }
 

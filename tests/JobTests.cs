@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.IO.Ports;
-using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Base;
@@ -113,19 +113,15 @@ namespace UpdateGM.Tests
         {
             using (new Link(false))
             using (App App = new App())
-            using (Link Plugged = new Link(false))
             {
-                Assert.DoesNotContain(Plugged.Port, App.Ports);
-                DEV_BROADCAST_VOLUME Volume = new DEV_BROADCAST_VOLUME();
-                Volume.dbcv_size = (uint)Marshal.SizeOf(Volume);
-                Volume.dbcv_devicetype = 3; // DBT_DEVTYP_PORT
-                IntPtr pVolume = Marshal.AllocHGlobal(Marshal.SizeOf(Volume));
-                Marshal.StructureToPtr(Volume, pVolume, false);
-                Message m = Message.Create(IntPtr.Zero, 0x0219, (IntPtr)0x8000, pVolume); // WM_DEVICECHANGE, DBT_DEVICEARRIVAL
-                App.Do(() => typeof(Form1).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(App.Form, new object[] { m }));
-                App.WaitFor(() => Array.IndexOf(App.Ports, Plugged.Port) >= 0, "the plugged adapter in the list");
-                App.WaitFor(() => App.Read(() => App.Get<ToolStripComboBox>("toolStripComboBox1").Enabled), "the list enabled again");
-                Marshal.FreeHGlobal(pVolume);
+                string strPort;
+                using (Link Plugged = new Link(false))
+                {
+                    strPort = Plugged.Port;
+                    App.WaitFor(() => Array.IndexOf(App.Ports, strPort) >= 0, "the plugged adapter in the list");
+                    App.WaitFor(() => App.Read(() => App.Get<ToolStripComboBox>("toolStripComboBox1").Enabled), "the list enabled again");
+                }
+                App.WaitFor(() => Array.IndexOf(App.Ports, strPort) < 0, "the unplugged adapter gone from the list");
             }
         }
 
@@ -161,6 +157,9 @@ namespace UpdateGM.Tests
                 Assert.StartsWith("Прошивка обновлена успешно.", App.AnswerMessageBox());
                 App.WaitLog("Перезапуск блока");
                 App.WaitFor(() => App.Text("label4") == "2.01", "the new version read from the device");
+                App.WaitFor(() => App.Visible("DialogMessage") == null, "the erase dialog gone", 3);
+                Thread.Sleep(1000); // the device's next frames have come: Form1 parses again the frame it kept at its break
+                Assert.Single(Regex.Matches(App.Log.Substring(App.Log.IndexOf("Перезапуск блока")), "Информация прочитана"));
                 Assert.True(Link.DeviceSaid("firmware 2.01 of 64 bytes"), string.Join("\n", Link.DeviceOutput));
                 Assert.Equal(bErase, App.Log.Contains("Удаление прошивки"));
                 App.WaitFor(() => App.Read(() => App.Get<ToolStripButton>("toolStripButton1").Enabled), "the connect button enabled");
@@ -207,14 +206,23 @@ namespace UpdateGM.Tests
             }
         }
 
-        [Fact]
-        public void Close_EndsThreads()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)] // closed while the device is searched for
+        public void Close_EndsThreads(bool bDevice)
         {
             App App;
-            using (new Link())
+            using (new Link(bDevice))
             using (App = new App())
             {
-                App.ConnectToDevice();
+                App.Connect();
+                if (bDevice)
+                    App.WaitLog("Информация прочитана");
+                else
+                {
+                    App.WaitFor(() => App.Light == Color.Red, "the red light");
+                    Thread.Sleep(250); // between two rounds of Transmission, which ends at its next round
+                }
             }
             Assert.False(App.Get<Thread>("ThDataTransmission").IsAlive);
             Assert.False(App.Get<Thread>("ThSms").IsAlive);

@@ -104,7 +104,8 @@ namespace BaseWinForm
             }
         }
         //-------------------------------------------------------------------------------------------------
-        // Окно сообщения: показать окно и кнопку, бегущая полоса, текст, скрыть
+        // Окно сообщения: показать окно и кнопку, бегущая полоса, текст, скрыть; затем поток окна
+        // обрабатывает ждущие сообщения (окно перерисовывается)
         public void DialogForm(Form Dig, StatusDialog Status, string strText, Button Button, ProgressBar Bar, Label Label)
         {
             switch (Status)
@@ -123,7 +124,7 @@ namespace BaseWinForm
                     Dig.Hide();
                     break;
             }
-            Dig.Update();
+            Application.DoEvents();
         }
     }
 }
