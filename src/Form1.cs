@@ -148,9 +148,8 @@ namespace UpdateGM
                 // file name without extension.
                 SaveConfig.SaveIniFileProductName(Path.GetFileNameWithoutExtension(args[0]));
             }            
-            // File.Delete takes a path relative to the current directory and does nothing if the
-            // file is absent.
-            File.Delete("Copy.exe");
+            // File.Delete does nothing if the file is absent in the program folder.
+            File.Delete(m_strPath_Direct + "Copy.exe");
 
             Port = new CConfigPort(CSettingProgramm.GetTypeProgram());
             Port.GetSystemNameCom();
@@ -210,7 +209,7 @@ namespace UpdateGM
 
             // UpdateForm.exe is started from the program folder when present, except in
             // PC_Programm mode.
-            if ((CSettingProgramm.GetTypeProgram() != TypeProgramm.PC_Programm) && (File.Exists("UpdateForm.exe")))
+            if ((CSettingProgramm.GetTypeProgram() != TypeProgramm.PC_Programm) && (File.Exists(m_strPath_Direct + "UpdateForm.exe")))
             {
                 Process program1 = new Process();
                 program1.StartInfo.FileName = m_strPath_Direct + "UpdateForm.exe";
@@ -629,10 +628,10 @@ namespace UpdateGM
                                                                 // запуск прошивки после чтения информации
                                                                 if (State.bStartLoad == true)
                                                                 {
-                                                                    // LoadData_Click runs here on the serial thread with
-                                                                    // null arguments. Its type and board checks compare
-                                                                    // the file with the info just read.
-                                                                    LoadData_Click(null, null);
+                                                                    // LoadData_Click runs on the UI thread through Invoke
+                                                                    // with null arguments. Its type and board checks
+                                                                    // compare the file with the info just read.
+                                                                    Invoke(new EventHandler(LoadData_Click), new object[] { null, null });
                                                                     State.bStartLoad = false;
                                                                 }
                                                                 // после перезапуска блока возвращаем управление
@@ -1272,7 +1271,17 @@ namespace UpdateGM
         //-------------------------------------------------------------------------------------------------
         private void OpenPort()
         {
-            serialPort1.Open();
+            try
+            {
+                serialPort1.Open();
+            }
+            catch (Exception er)
+            {
+                // порт занят или пропал: разрываем соединение и сообщаем об ошибке
+                toolStripButton1.Checked = false;
+                toolStripButton1_Click_1(null, null);
+                CError.WriteErrorFile(er);
+            }
         }
         //-------------------------------------------------------------------------------------------------
         public void ClosePort()
@@ -1325,8 +1334,8 @@ namespace UpdateGM
                 // Порт закрываем
                 if (serialPort1 != null && serialPort1.IsOpen == true)
                 {
-                    // The port is closed through BeginInvoke on the form's message queue.
-                    this.BeginInvoke((InvokeDelegate)ClosePort);
+                    // FormClosed runs on the UI thread: the port is closed here, before the form goes.
+                    ClosePort();
                 }
             }
             catch (Exception er)

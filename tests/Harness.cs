@@ -157,12 +157,19 @@ namespace UpdateGM.Tests
             Device.WaitForExit();
         }
 
+        // the adapter pulled out: its end of the link is gone, its name is left behind
+        public void Unplug()
+        {
+            Socat.Kill();
+            Socat.WaitForExit();
+        }
+
         public void Dispose()
         {
             if (Device != null && !Device.HasExited)
                 StopDevice();
-            Socat.Kill();
-            Socat.WaitForExit();
+            if (!Socat.HasExited)
+                Unplug();
             File.Delete(Port);
             Directory.Delete(Dir, true);
         }

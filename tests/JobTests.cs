@@ -145,6 +145,22 @@ namespace UpdateGM.Tests
             }
         }
 
+        [Fact]
+        public void Connect_PortGone_SaysSoAndStaysDisconnected()
+        {
+            using (Link Link = new Link(false))
+            using (App App = new App())
+            {
+                Link.Unplug();
+                App.Connect();
+                App.AnswerMessageBox();
+                App.WaitLog("Закрытие порта связи с устройством");
+                Assert.Equal("Установить соединение", App.Read(() => App.Get<ToolStripButton>("toolStripButton1").Text));
+                Assert.False(App.Read(() => App.Get<ToolStripButton>("toolStripButton1").Checked));
+                Assert.Equal(Color.LightGray, App.Light);
+            }
+        }
+
         void Flash(string strMode, bool bErase)
         {
             using (Link Link = new Link(true, strMode))
