@@ -257,7 +257,7 @@ namespace UpdateGM
                             // FindComPort holds only the last refresh thread started. An arrival
                             // and a removal close together can run two refreshes, and UpdateList
                             // serialises only the rescan itself.
-                            FindComPort = new Thread(TikcFindAdapter);
+                            FindComPort = new Thread(TickFindAdapter);
                             FindComPort.Start(this);
                         }
                         break;
@@ -282,7 +282,7 @@ namespace UpdateGM
                                 ba.Get(i);
                                 nI++;
                             }
-                            FindComPort = new Thread(TikcDeleteAdapter);
+                            FindComPort = new Thread(TickDeleteAdapter);
                             FindComPort.Start(this);
                         }
                         break;
@@ -363,7 +363,7 @@ namespace UpdateGM
             }
         }
         //-------------------------------------------------------------------------------------------------
-        private void TikcFindAdapter(Object form)
+        private void TickFindAdapter(Object form)
         {
             try
             {
@@ -396,7 +396,7 @@ namespace UpdateGM
             }
         }
         //-------------------------------------------------------------------------------------------------
-        private void TikcDeleteAdapter(Object form)
+        private void TickDeleteAdapter(Object form)
         {
             try
             {
