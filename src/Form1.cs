@@ -40,8 +40,8 @@ namespace UpdateGM
         private Thread ThDataTransmission;
         private Thread FindComPort;
         private Thread ThSms;
-        private Thread Poop;
-        private Thread PoopEnd;
+        private Thread Popup;
+        private Thread PopupEnd;
         /// <summary>
         /// This field is static so the static thread methods can pass it by ref to the Data
         /// helpers. It starts at 253, and LoadData_Click and the receive handler branch on that
@@ -814,8 +814,8 @@ namespace UpdateGM
                                                                     State.bAesSet = false;
 
                                                                     State.bReset = true; // Осуществляем сброс устройства
-                                                                    PoopEnd = new Thread(ShowPoopEnd);
-                                                                    PoopEnd.Start(this);
+                                                                    PopupEnd = new Thread(ShowPopupEnd);
+                                                                    PopupEnd.Start(this);
                                                                     
                                                                     Control.SetActionControlButton(toolStrip1, TypWindows.Form1_CheckBox, false, null, TypeActionForControl.Enable_False, null, null, this.checkBox1);
                                                                     // The frame is not removed before continue. The next
@@ -829,10 +829,10 @@ namespace UpdateGM
                                                                     // any leftover success message thread are aborted.
                                                                     if (State.nIndexData == 1)
                                                                     {
-                                                                        if (Poop.IsAlive == true)
-                                                                            Poop.Abort();
-                                                                        if ((PoopEnd != null) && (PoopEnd.IsAlive == true))
-                                                                            PoopEnd.Abort();
+                                                                        if (Popup.IsAlive == true)
+                                                                            Popup.Abort();
+                                                                        if ((PopupEnd != null) && (PopupEnd.IsAlive == true))
+                                                                            PopupEnd.Abort();
                                                                     }
                                                                     Data.UpdateStripProgressBar(this, toolStripProgressBar1);
                                                                     DataFromFile a = new DataFromFile();
@@ -1381,8 +1381,8 @@ namespace UpdateGM
                 {
                     State.bAesSetLoad = true;
                     State.bAesSet = true; // начальная прошивка
-                    Poop = new Thread(ShowPoop);
-                    Poop.Start(this);
+                    Popup = new Thread(ShowPopup);
+                    Popup.Start(this);
                 }
             }
             State.bCloseConnect = false;
@@ -1391,7 +1391,7 @@ namespace UpdateGM
             LoadData.Enabled = false;
         }
 
-        private static void ShowPoop(Object form)
+        private static void ShowPopup(Object form)
         {
             Form1 f = (Form1)form;
             Boolean bTrue = true;
@@ -1414,7 +1414,7 @@ namespace UpdateGM
             }
         }
 
-        private static void ShowPoopEnd(Object form)
+        private static void ShowPopupEnd(Object form)
         {
             Form1 f = (Form1)form;
             const string message = "Прошивка обновлена успешно.\nПроисходит запуск прибора после обновления.";
