@@ -203,7 +203,7 @@ namespace UpdateGM
             }
             m_strVersion = CSettingProgramm.GetVersionProgramm();
 
-            // The watchdog thread starts here and runs until FormClosed sets m_StopProramm.
+            // The watchdog thread starts here and runs until FormClosed sets m_StopProgramm.
             ThDataTransmission = new Thread(Transmission);
             ThDataTransmission.Start(this);
 
@@ -990,7 +990,7 @@ namespace UpdateGM
                             toolStripButton1.Image = imageList1.Images[1];
                             toolStripButton1.Text = "Разорвать соединение";
                             SetTextRichEdit(TextBox, "Открытие порта для связи с устройством", true);
-                            UpdateControl.m_StopProramm = false;
+                            UpdateControl.m_StopProgramm = false;
 
                             // поток запроса
                             ThSms = new Thread(Interrogation);
@@ -1197,11 +1197,11 @@ namespace UpdateGM
 
                 while (true)
                 {
-                    lock (location.UpdateControl.lockerInterfice)
+                    lock (location.UpdateControl.lockerInterface)
                     {
-                        // The stop flag is read under lockerInterfice, the same lock FormClosed
+                        // The stop flag is read under lockerInterface, the same lock FormClosed
                         // takes to set it.
-                        if (location.UpdateControl.m_StopProramm == true)
+                        if (location.UpdateControl.m_StopProgramm == true)
                             break;
                     }
 
@@ -1296,8 +1296,8 @@ namespace UpdateGM
             try
             {
                 //Флаг говорил о том, что нужно завершить поток.
-                lock (UpdateControl.lockerInterfice)
-                    UpdateControl.m_StopProramm = true;
+                lock (UpdateControl.lockerInterface)
+                    UpdateControl.m_StopProgramm = true;
                 // Дождемся отработки окончания одного цикла
                 int nCounter = 0;
                 // Busy-wait with no sleep. It ends when the search thread has stopped, or after

@@ -41,8 +41,8 @@ namespace BaseWinForm
     public class Interface
     {
         public Object lockerFindAdapter = new Object();
-        public Object lockerInterfice = new Object();
-        public bool m_StopProramm;
+        public Object lockerInterface = new Object();
+        public bool m_StopProgramm;
 
         //-------------------------------------------------------------------------------------------------
         // Цвет списка портов: есть ли связь
