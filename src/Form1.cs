@@ -75,7 +75,7 @@ namespace UpdateGM
         List<DataFromFile> ReadInfoFromFile;
 
         // Запись/чтение файла
-        CReadWriteFile FileName;
+        CReadWriteFile ReadWriteFile;
 
         /// <summary>
         /// nCountInfo counts info answers so the "reading" log line is written once per read.
@@ -309,9 +309,9 @@ namespace UpdateGM
 
                 ReadInfoFromFile.Clear();
                 // Декодирую файл и записываю во временный файл
-                FileName = new CReadWriteFile(openFile.FileName, TypeProgramm.Update_Programm, false);
+                ReadWriteFile = new CReadWriteFile(openFile.FileName, TypeProgramm.Update_Programm, false);
                 // выбираю из файла только нужные данные и кладу их в банк
-                FileName.ReadTextFile(ref ReadInfoFromFile);
+                ReadWriteFile.ReadTextFile(ref ReadInfoFromFile);
 
                 this.Update();
 
