@@ -479,7 +479,7 @@ namespace UpdateGM
                 // ReadInfo.
                 m_bExit = true; // А вдруг что не пойдет, выйдем из цикла
                 int nLen; // длина ответа
-                Int32 data = 0;
+                Int32 nBytesToRead = 0;
                 // читаем пришедшую информацию
                 if (serialPort1 != null && serialPort1.IsOpen == true)
                 {
@@ -487,19 +487,19 @@ namespace UpdateGM
                     // tests and resets them every 500 ms on its own thread.
                     lock (locker)
                     {
-                        data = serialPort1.BytesToRead;
+                        nBytesToRead = serialPort1.BytesToRead;
                         nCountNotConnecting = 0;
                     }
                 }
-                byte[] un = new byte[data];
+                byte[] Received = new byte[nBytesToRead];
 
                 if (serialPort1.IsOpen == true)
                 {
-                    serialPort1.Read(un, 0, data);
+                    serialPort1.Read(Received, 0, nBytesToRead);
                 }
-                for (Int32 i = 0; i < data; i++)
+                for (Int32 i = 0; i < nBytesToRead; i++)
                 {
-                    ReadInfo.Add(un[i]);
+                    ReadInfo.Add(Received[i]);
                 }
                 // устройство найдено, прием информации начат, закрываем поиск
                 if (ThSms.IsAlive == true)
@@ -535,12 +535,12 @@ namespace UpdateGM
                                                     // Если длины для проверка КСС достаточно
                                                     if (nLen + 6 <= ReadInfo.Count)
                                                     {
-                                                        byte[] data1 = new byte[nLen + 6];
+                                                        byte[] Frame = new byte[nLen + 6];
                                                         Boolean bTrue = false; // проверка контрольной суммы из полученной информации
                                                         // считываем массив, проверяем его контрольную сумму
                                                         for (int i = 0; i < nLen + 6; i++)
                                                         {
-                                                            data1[i] = ReadInfo[i];
+                                                            Frame[i] = ReadInfo[i];
                                                         }
                                                         // Frames whose second byte is 255 skip GetData, so
                                                         // bTrue stays false. Every branch below that sends
@@ -560,14 +560,14 @@ namespace UpdateGM
                                                                 Thread.Sleep(3000);
                                                             }
 
-                                                            bTrue = Data.GetData(data1, TypeDeviceGM.GM_Update);
+                                                            bTrue = Data.GetData(Frame, TypeDeviceGM.GM_Update);
 
                                                             // ArrayOk keeps bytes 1 and 3 of the latest frame,
                                                             // and the replies built below take their address and
                                                             // counter from it. This copy must stay ahead of
                                                             // every branch that sends.
-                                                            Port.ArrayOk[1] = data1[1];
-                                                            Port.ArrayOk[3] = data1[3];
+                                                            Port.ArrayOk[1] = Frame[1];
+                                                            Port.ArrayOk[3] = Frame[3];
                                                             // обработка, если это первый раз, то после того, как нашлось устройство, запускаю поток чтения информации
                                                             if (State.bFindDeviceAtClear == true)
                                                             {
