@@ -835,8 +835,7 @@ namespace UpdateGM
                                                                             PopupEnd.Abort();
                                                                     }
                                                                     Data.UpdateStripProgressBar(this, toolStripProgressBar1);
-                                                                    DataFromFile a = new DataFromFile();
-                                                                    a = ReadInfoFromFile[State.nIndexData];
+                                                                    DataFromFile Packet = ReadInfoFromFile[State.nIndexData];
                                                                     // strByte is a hex count of data bytes, and the
                                                                     // frame built is n + 7 bytes: header, bytes 1 to 3,
                                                                     // length n + 1 (data plus the command byte 251),
@@ -844,7 +843,7 @@ namespace UpdateGM
                                                                     // "10" gives n = 16, a 23-byte frame with 17 in byte
                                                                     // 4 and the checksum in byte 22. That matches the L
                                                                     // + 6 rule the parser uses.
-                                                                    int n = Convert.ToInt32(a.strByte, 16);
+                                                                    int n = Convert.ToInt32(Packet.strByte, 16);
                                                                     Byte[] Ok = new byte[n + 7];
 
                                                                     Ok[0] = 170;
@@ -855,7 +854,7 @@ namespace UpdateGM
                                                                     Ok[5] = 251; // команда обновления
 
                                                                     byte[] buf = new byte[n];
-                                                                    Data.HexToInt(a.strInfo, ref buf);
+                                                                    Data.HexToInt(Packet.strInfo, ref buf);
                                                                     // переписываем информацию для передачи данных
                                                                     for (int i = 0; i < n; i++)
                                                                     {
@@ -1056,9 +1055,8 @@ namespace UpdateGM
         //-------------------------------------------------------------------------------------------------
         private static void Interrogation(Object form)
         {
-            String str = "Поиск устройства";
             Form1 location = (Form1)form;
-            location.SetTextRichEdit(location.TextBox, (str = str + "."), true);
+            location.SetTextRichEdit(location.TextBox, "Поиск устройства.", true);
             // перед этим иницилизируем устройство
             location.Data.ResetIndexDevice(); //сбрасываем прибор на конфигурацию по умолчанию
             while (true)
@@ -1135,8 +1133,7 @@ namespace UpdateGM
                         // last line without a line break, so the next replace call hits the same
                         // line. An empty box gets the text appended instead.
                         int nCount = labelForChange.Lines.Length;
-                        String[] InfoLine = new String[nCount];
-                        InfoLine = labelForChange.Lines;
+                        String[] InfoLine = labelForChange.Lines;
                         // Добавляем строку, так как она не определялась
                         if (nCount - 1 < 0)
                         {
@@ -1420,7 +1417,7 @@ namespace UpdateGM
             const string message = "Прошивка обновлена успешно.\nПроисходит запуск прибора после обновления.";
             // MessageBox.Show blocks until the box is closed. Running it on its own thread lets
             // the receive handler go on and send the reset meanwhile.
-            var result = System.Windows.Forms.MessageBox.Show(message, String.Empty, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);         
+            System.Windows.Forms.MessageBox.Show(message, String.Empty, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);         
         }
 
         private void ClearToolProgress(System.Windows.Forms.Form dig, ToolStripProgressBar Bar)
