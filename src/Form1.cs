@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -237,23 +236,10 @@ namespace UpdateGM
                 switch ((int)m.WParam)
                 {
                     case DBT_DEVICEARRIVAL:
-                        DEV_BROADCAST_HDR vol = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(m.LParam, typeof(DEV_BROADCAST_HDR));
+                        DEV_BROADCAST_HDR Arrival = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(m.LParam, typeof(DEV_BROADCAST_HDR));
 
-                        if (vol.dbch_devicetype == DBT_DEVTYP_PORT)
+                        if (Arrival.dbch_devicetype == DBT_DEVTYP_PORT)
                         {
-                            DEV_BROADCAST_VOLUME vol1 = (DEV_BROADCAST_VOLUME)Marshal.PtrToStructure(m.LParam, typeof(DEV_BROADCAST_VOLUME));
-                            byte[] b = new byte[4];
-                            b[0] = (byte)(vol1.dbcv_unitmask & 0xFF);
-                            b[1] = (byte)((vol1.dbcv_unitmask & 0xFF00) >> 8);
-                            b[2] = (byte)((vol1.dbcv_unitmask & 0XFF0000) >> 16);
-                            b[3] = (byte)((vol1.dbcv_unitmask & 0XFF000000) >> 24);
-                            BitArray ba = new BitArray(b);
-                            int nI = Char.ConvertToUtf32("A", 0);
-                            for (int i = 0; i < ba.Length; i++)
-                            {
-                                ba.Get(i);
-                                nI++;
-                            }
                             // FindComPort holds only the last refresh thread started. An arrival
                             // and a removal close together can run two refreshes, and UpdateList
                             // serialises only the rescan itself.
@@ -263,25 +249,10 @@ namespace UpdateGM
                         break;
 
                     case DBT_DEVICE_REMOVECOMPLETE:
-                        DEV_BROADCAST_HDR vol2 = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(m.LParam, typeof(DEV_BROADCAST_HDR));
+                        DEV_BROADCAST_HDR Removal = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(m.LParam, typeof(DEV_BROADCAST_HDR));
 
-                        if (vol2.dbch_devicetype == DBT_DEVTYP_PORT)
+                        if (Removal.dbch_devicetype == DBT_DEVTYP_PORT)
                         {
-                            DEV_BROADCAST_VOLUME vol1 = (DEV_BROADCAST_VOLUME)Marshal.PtrToStructure(m.LParam, typeof(DEV_BROADCAST_VOLUME));
-                            byte[] b = new byte[4];
-                            b[0] = (byte)(vol1.dbcv_unitmask & 0xFF);
-                            b[1] = (byte)((vol1.dbcv_unitmask & 0xFF00) >> 8);
-                            b[2] = (byte)((vol1.dbcv_unitmask & 0XFF0000) >> 16);
-                            b[3] = (byte)((vol1.dbcv_unitmask & 0XFF000000) >> 24);
-
-                            BitArray ba = new BitArray(b);
-
-                            int nI = Char.ConvertToUtf32("A", 0);
-                            for (int i = 0; i < ba.Length; i++)
-                            {
-                                ba.Get(i);
-                                nI++;
-                            }
                             FindComPort = new Thread(TickDeleteAdapter);
                             FindComPort.Start(this);
                         }

@@ -61,9 +61,9 @@ namespace Launcher
         }
 
         // About twice a second: for each serial port that appeared or went, WM_DEVICECHANGE
-        // (DBT_DEVICEARRIVAL or DBT_DEVICEREMOVECOMPLETE, a DEV_BROADCAST_HDR of device type port,
-        // sized as DEV_BROADCAST_VOLUME) to each open form's WndProc on the form's own thread; each
-        // open form whose creating thread has ended is hidden and disposed, as Windows destroys it.
+        // (DBT_DEVICEARRIVAL or DBT_DEVICEREMOVECOMPLETE, a DEV_BROADCAST_HDR of device type port)
+        // to each open form's WndProc on the form's own thread; each open form whose creating
+        // thread has ended is hidden and disposed, as Windows destroys it.
         // Mono hides a window only when the thread whose queue it is in handles its unmapping, so
         // such a window is first moved to the queue of this thread.
         public static void WatchPortsAndWindows()
@@ -75,8 +75,8 @@ namespace Launcher
             MethodInfo ObjectFromHandle = Hwnd.GetMethod("ObjectFromHandle", Flags);
             PropertyInfo Queue = Hwnd.GetProperty("Queue", Flags);
             PropertyInfo QueueThread = Queue.PropertyType.GetProperty("Thread", Flags);
-            IntPtr Broadcast = Marshal.AllocHGlobal(20);
-            Marshal.Copy(new[] { 20, 3, 0, 0, 0 }, 0, Broadcast, 5);
+            IntPtr Broadcast = Marshal.AllocHGlobal(12);
+            Marshal.Copy(new[] { 12, 3, 0 }, 0, Broadcast, 3);
             object OwnQueue = null;
             string[] Known = SerialPort.GetPortNames();
             while (true)
