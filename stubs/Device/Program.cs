@@ -1,5 +1,6 @@
 // Stand-in for the device that UpdateGM flashes, on the far end of the serial link (a pty).
-// It speaks the protocol of SPEC.md: frames [170, address, address, counter, L, command, data, CRC-8].
+// It speaks the device's loader protocol: frames [170, address, address, counter, L, command,
+// data, CRC-8].
 // Application mode (valid firmware) or loader mode (none, or after an erase).
 // Usage: mono Device.exe <pty path> [loader]
 using System;
