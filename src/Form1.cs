@@ -507,14 +507,14 @@ namespace UpdateGM
                                                     if (nLen + 6 <= ReadInfo.Count)
                                                     {
                                                         byte[] Frame = new byte[nLen + 6];
-                                                        Boolean bTrue = false; // проверка контрольной суммы из полученной информации
+                                                        Boolean bCrcOk = false; // проверка контрольной суммы из полученной информации
                                                         // считываем массив, проверяем его контрольную сумму
                                                         for (int i = 0; i < nLen + 6; i++)
                                                         {
                                                             Frame[i] = ReadInfo[i];
                                                         }
                                                         // Frames whose second byte is 255 skip GetData, so
-                                                        // bTrue stays false. Every branch below that sends
+                                                        // bCrcOk stays false. Every branch below that sends
                                                         // something is skipped, nCountConnecting is not
                                                         // raised, and the frame is only removed from the
                                                         // buffer.
@@ -531,7 +531,7 @@ namespace UpdateGM
                                                                 Thread.Sleep(3000);
                                                             }
 
-                                                            bTrue = Data.GetData(Frame, TypeDeviceGM.GM_Update);
+                                                            bCrcOk = Data.GetData(Frame, TypeDeviceGM.GM_Update);
 
                                                             // ArrayOk keeps bytes 1 and 3 of the latest frame,
                                                             // and the replies built below take their address and
@@ -542,7 +542,7 @@ namespace UpdateGM
                                                             // обработка, если это первый раз, то после того, как нашлось устройство, запускаю поток чтения информации
                                                             if (State.bFindDeviceAtClear == true)
                                                             {
-                                                                if (bTrue == true)
+                                                                if (bCrcOk == true)
                                                                 {
                                                                     State.bClearCrc = false;
 
@@ -571,7 +571,7 @@ namespace UpdateGM
                                                         if (m_byFindAddressDevice == 253 && State.bActiveLoad == true)
                                                         {
                                                             // при точном совпадении прогрессбар остается на 100, значит считать информацию
-                                                            if (bTrue == true)
+                                                            if (bCrcOk == true)
                                                             {
                                                                 State.bActiveLoad = false;
                                                                 State.bGetInfoSystem = true;
@@ -581,7 +581,7 @@ namespace UpdateGM
                                                         // если обновление информации в окне
                                                         if (State.bUpdateInfoOnForm == true)
                                                         {
-                                                            if (bTrue == true)
+                                                            if (bCrcOk == true)
                                                             {
                                                                 if (InfoAboutDevice.GetTypeHex() == 0) // 0-Bin 1-hex
                                                                 {
@@ -626,7 +626,7 @@ namespace UpdateGM
                                                             State.bUpdateInfoOnForm == false)
                                                         {
                                                             // хотя нужно использовать еще и перед этим данные значение
-                                                            if (bTrue == true)
+                                                            if (bCrcOk == true)
                                                             {
                                                                 Data.CrcUpdateOk(ref Port.ArrayOk, ref m_byFindAddressDevice);
 
@@ -641,7 +641,7 @@ namespace UpdateGM
                                                         // если нужно обновление, очищаем crc
                                                         if (State.bClearCrc == true)
                                                         {
-                                                            if (bTrue == true)
+                                                            if (bCrcOk == true)
                                                             {
 
                                                                 // SetDefaultReset fills the fixed bytes, bytes 1 to
@@ -701,7 +701,7 @@ namespace UpdateGM
                                                         // Выполняем сброс устройства
                                                         if (State.bReset == true)
                                                         {
-                                                            if (bTrue == true)
+                                                            if (bCrcOk == true)
                                                             {
 
                                                                 byte[] Ok = new byte[7];
@@ -753,7 +753,7 @@ namespace UpdateGM
                                                         // Чтение информации
                                                         if (State.bGetInfoSystem == true)
                                                         {
-                                                            if (bTrue == true)
+                                                            if (bCrcOk == true)
                                                             {
                                                                 nCountInfo++;
                                                                 if (nCountInfo == 1)
@@ -777,7 +777,7 @@ namespace UpdateGM
                                                         }
                                                         if (State.bAesSet == true)
                                                         {
-                                                            if (bTrue == true)
+                                                            if (bCrcOk == true)
                                                             {
                                                                 if (State.nIndexData >= ReadInfoFromFile.Count)
                                                                 {
@@ -1160,7 +1160,7 @@ namespace UpdateGM
             {
                 // Проверка порта, если 3с нет входящих прерываний, то ошибка
                 // Можно по хорошему проверять отправляемое сообщение, но тогда усложняется работа программы
-                Boolean bConnect;
+                Boolean bNoConnect;
                 Form1 location = (Form1)form;
 
                 while (true)
@@ -1208,13 +1208,13 @@ namespace UpdateGM
                             {
                                 location.nCountNotConnecting = 0;
                             }
-                            // bConnect true means no valid frame was counted in the last 500 ms
+                            // bNoConnect true means no valid frame was counted in the last 500 ms
                             // window. The counter is zeroed below to open the next window.
-                            bConnect = (location.nCountConnecting == 0);
+                            bNoConnect = (location.nCountConnecting == 0);
                         }
 
                         // Проверяем получили ли мы данные
-                        if (bConnect == true)
+                        if (bNoConnect == true)
                         {
                             if (location.Light != LightComPort.Grey)
                                 location.UpdateControl.LightListComPort(location, location.toolStripComboBox1, LightComPort.Red);
@@ -1362,7 +1362,7 @@ namespace UpdateGM
         private static void ShowPopup(Object form)
         {
             Form1 f = (Form1)form;
-            Boolean bTrue = true;
+            Boolean bShow = true;
             int i = 0;
             DialogMessage dig = new DialogMessage();
             dig.Show();
@@ -1372,10 +1372,10 @@ namespace UpdateGM
             f.Control.DialogForm(dig, StatusDialog.show_info, "Очистка флеш памяти", null, null, dig.label1);
             // Five passes of 500 ms (i = 0 to 4) keep the erase dialog up for about 2.5 s unless
             // it is aborted from the receive handler.
-            while (bTrue == true)
+            while (bShow == true)
             {
                 if (i >= 4)
-                    bTrue = false;
+                    bShow = false;
                 dig.Update();
                 Thread.Sleep(500);
                 i++;
