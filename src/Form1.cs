@@ -1384,7 +1384,6 @@ namespace UpdateGM
 
         private static void ShowPopupEnd(Object form)
         {
-            Form1 f = (Form1)form;
             const string message = "Прошивка обновлена успешно.\nПроисходит запуск прибора после обновления.";
             // MessageBox.Show blocks until the box is closed. Running it on its own thread lets
             // the receive handler go on and send the reset meanwhile.
