@@ -68,10 +68,10 @@ namespace Base
         public string GetSystemInfoPort(int i)
         {
             int n = -1;
-            for (int I = 0; I < m_strPorts.Length; I++)
+            for (int nPort = 0; nPort < m_strPorts.Length; nPort++)
             {
-                if (m_bAdapter[I] && ++n == i)
-                    return "Адаптер ПК: " + m_strPorts[I] + "\r\n";
+                if (m_bAdapter[nPort] && ++n == i)
+                    return "Адаптер ПК: " + m_strPorts[nPort] + "\r\n";
             }
             return String.Empty;
         }
